@@ -255,8 +255,11 @@ namespace SmarterMailLogAnalyzer
 		
 		private void logFileBrowserButton_Click(object sender, System.EventArgs e)
 		{
-			// If the dialog is cancelled, FileName keeps its previous value, which may be empty.
-			openFileDialog1.ShowDialog();
+			//Leave everything as it is if the dialog is cancelled
+			if (openFileDialog1.ShowDialog() != DialogResult.OK)
+			{
+				return;
+			}
 			
 			//Set log file
 			logFilePathBox.Text = openFileDialog1.FileName;
@@ -264,8 +267,6 @@ namespace SmarterMailLogAnalyzer
 			//Set analyzer stuff
 			if (_logAnalyzer != null)
 			{
-				// This setter throws when the chosen file does not exist, for example an empty
-				// name after a first cancel.
 				_logAnalyzer.FilePath = openFileDialog1.FileName;
 			}
 		}
@@ -299,6 +300,9 @@ namespace SmarterMailLogAnalyzer
 				proc.Filename = logFilePathBox.Text;
 				// Does nothing if a previous search is still running.
 				proc.Start();
+				
+				//Show the results on the next tick, even if the search ends before it
+				wasRunning = true;
 			}
 			catch (Exception ex)
 			{

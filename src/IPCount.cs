@@ -8,7 +8,7 @@ namespace SmarterMailLogAnalyzer
 	public class IPCount : IComparable
 	{
 		public string ip = "";
-		public int count = 0;
+		public int count = 1;
 		public IPCount(string ip)
 		{
 			//Save ip

@@ -167,8 +167,6 @@ namespace SmarterMailLogAnalyzer
 						{
 							//IP does not exist in hashtable, add a new count to it
 							count = new IPCount(ip);
-							// New entries start at count 0, so an address seen n times reports
-							// n-1.
 							table.Add(count.GetHashKey(), count);
 						}
 					}

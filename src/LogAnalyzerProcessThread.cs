@@ -115,10 +115,6 @@ namespace SmarterMailLogAnalyzer
 						line = reader.ReadLine();
 						while (line != null)
 						{
-							// StripSessionID uses fixed positions, which lowercasing leaves in
-							// place, so the key matches the unlowered line in pass two.
-							line = line.ToLower();
-							
 							//Lower case it and search for index of text
 							if (line.ToLower().IndexOf(SearchString) != -1)
 							{
