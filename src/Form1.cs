@@ -294,6 +294,13 @@ namespace SmarterMailLogAnalyzer
 				
 				//Start the log analyzer process thread
 				LogAnalyzerProcessThread proc = LogAnalyzerProcessThread.Current;
+				
+				//Leave a running search's fields alone
+				if (proc.Running)
+				{
+					return;
+				}
+				
 				// These fields are read by the worker thread, so they must be set before Start.
 				proc.ShowRelatedSessions = chkShowRelated.Checked;
 				proc.SearchString = str;

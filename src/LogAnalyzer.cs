@@ -136,7 +136,6 @@ namespace SmarterMailLogAnalyzer
 				// first call are not counted.
 				return ipCountBuilder;
 			}
-			ipCountBuilder = new StringBuilder();
 			
 			//Parse file line by line
 			IPCount count;
@@ -175,6 +174,9 @@ namespace SmarterMailLogAnalyzer
 					line = reader.ReadLine();
 				}
 			}
+			
+			//Keep a builder only once the whole file is read
+			ipCountBuilder = new StringBuilder();
 			
 			//Put ArrayList
 			ArrayList ips = new ArrayList();
@@ -221,7 +223,6 @@ namespace SmarterMailLogAnalyzer
 			{
 				return ipConnectionCountBuilder;
 			}
-			ipConnectionCountBuilder = new StringBuilder();
 			
 			//Parse file line by line
 			IPCount count;
@@ -266,6 +267,9 @@ namespace SmarterMailLogAnalyzer
 					line = reader.ReadLine();
 				}
 			}
+			
+			//Keep a builder only once the whole file is read
+			ipConnectionCountBuilder = new StringBuilder();
 			
 			//Put ArrayList
 			ArrayList ips = new ArrayList();

@@ -124,8 +124,6 @@ namespace SmarterMailLogAnalyzer
 								//Add into hashtable
 								if (!sessions.Contains(sessionID))
 								{
-									// Lines without a session header add the empty key, so in pass
-									// two every such line also matches.
 									sessions.Add(sessionID, 0);
 								}
 							}
@@ -154,8 +152,8 @@ namespace SmarterMailLogAnalyzer
 							//Strip out session ID in the form of [1234567890]
 							sessionID = StripSessionID(ref line);
 							
-							//Check whether the line belongs to a matched session
-							if (sessions.Contains(sessionID))
+							//Check whether the line belongs to a matched session, or matches itself if it has none
+							if (sessionID != "" ? sessions.Contains(sessionID) : line.ToLower().IndexOf(SearchString) != -1)
 							{
 								//Append on line
 								sbResults.AppendFormat("{0}\r\n", line);
@@ -188,6 +186,9 @@ namespace SmarterMailLogAnalyzer
 			{
 				Status = "Problem - " + ex.ToString();
 				PercentageDone = 100;
+				
+				//Show the problem in place of the results
+				sbResults = new StringBuilder(Status);
 			}
 			
 		}

@@ -39,16 +39,19 @@ namespace SmarterMailLogAnalyzer
 			return String.Join("", Array.ConvertAll(lines, line => line + "\r\n"));
 		}
 		
-		private static string Search(string log, string text, bool related)
+		private static string Search(string log, bool related, params string[] texts)
 		{
 			using (Form1 form = new Form1())
 			{
-				//Fill in the form and click Go
+				//Fill in the form and click Go for each text in turn
 				form.Show();
 				form.Controls["logFilePathBox"].Text = log;
-				form.Controls["searchBox"].Text = text;
 				((CheckBox)form.Controls["chkShowRelated"]).Checked = related;
-				((Button)form.Controls["searchButton"]).PerformClick();
+				foreach (string text in texts)
+				{
+					form.Controls["searchBox"].Text = text;
+					((Button)form.Controls["searchButton"]).PerformClick();
+				}
 				
 				//Let the timer deliver the results, skipping progress text
 				Control resultBox = form.Controls["resultBox"];
@@ -83,7 +86,13 @@ namespace SmarterMailLogAnalyzer
 				"00:00:04 [10.0.0.2][2] QUIT");
 			Assert.Equal(Lines(
 				"00:00:02 [10.0.0.1][1] EHLO mail.example.com",
-				"00:00:03 [10.0.0.2][2] ehlo other"), Search(log, " Ehlo ", false));
+				"00:00:03 [10.0.0.2][2] ehlo other"), Search(log, false, " Ehlo "));
+			
+			//A log held open by another program shows the problem, not the last results
+			using (File.Open(log, FileMode.Open, FileAccess.Read, FileShare.None))
+			{
+				Assert.StartsWith("Problem - ", Search(log, false, "ehlo"));
+			}
 		}
 		
 		[Fact]
@@ -100,7 +109,17 @@ namespace SmarterMailLogAnalyzer
 				"00:00:01 [AB][7] EHLO x",
 				"00:00:03 [AB][7] MAIL FROM a",
 				"00:00:04 [10.0.0.3][9] ehlo z",
-				"00:00:06 [10.0.0.3][9] QUIT"), Search(log, "ehlo", true));
+				"00:00:06 [10.0.0.3][9] QUIT"), Search(log, true, "ehlo"));
+			
+			//A second Go while the search runs leaves its text alone
+			string[] lines = new string[20000];
+			for (int i = 0; i < lines.Length; i++)
+			{
+				lines[i] = String.Format("00:00:01 [10.0.0.1][{0}] {1}", i, i % 2 == 0 ? "aaa" : "bbb");
+			}
+			string result = Search(WriteLog(lines), true, "aaa", "bbb");
+			Assert.Contains("aaa", result);
+			Assert.DoesNotContain("bbb", result);
 		}
 		
 		[Fact]
