@@ -24,7 +24,7 @@ namespace SmarterMailLogAnalyzer
 		private System.Windows.Forms.TextBox resultBox;
 		private System.Windows.Forms.Button logFileBrowserButton;
 		private System.Windows.Forms.OpenFileDialog openFileDialog1;
-		private System.Windows.Forms.Button button1;
+		private System.Windows.Forms.Button ipConnectionCountButton;
 		private System.Windows.Forms.CheckBox chkShowRelated;
 		private System.Windows.Forms.Label label3;
 		private System.Windows.Forms.Timer UpdateProcessStatus;
@@ -68,7 +68,7 @@ namespace SmarterMailLogAnalyzer
 			this.resultBox = new System.Windows.Forms.TextBox();
 			this.logFileBrowserButton = new System.Windows.Forms.Button();
 			this.openFileDialog1 = new System.Windows.Forms.OpenFileDialog();
-			this.button1 = new System.Windows.Forms.Button();
+			this.ipConnectionCountButton = new System.Windows.Forms.Button();
 			this.chkShowRelated = new System.Windows.Forms.CheckBox();
 			this.label3 = new System.Windows.Forms.Label();
 			this.UpdateProcessStatus = new System.Windows.Forms.Timer(this.components);
@@ -157,14 +157,14 @@ namespace SmarterMailLogAnalyzer
 			this.logFileBrowserButton.Text = "...";
 			this.logFileBrowserButton.Click += new System.EventHandler(this.logFileBrowserButton_Click);
 			//
-			// button1
+			// ipConnectionCountButton
 			//
-			this.button1.Location = new System.Drawing.Point(336, 80);
-			this.button1.Name = "button1";
-			this.button1.Size = new System.Drawing.Size(144, 23);
-			this.button1.TabIndex = 7;
-			this.button1.Text = "List IP Connection Counts";
-			this.button1.Click += new System.EventHandler(this.ipConnectionCountButton_Click);
+			this.ipConnectionCountButton.Location = new System.Drawing.Point(336, 80);
+			this.ipConnectionCountButton.Name = "ipConnectionCountButton";
+			this.ipConnectionCountButton.Size = new System.Drawing.Size(144, 23);
+			this.ipConnectionCountButton.TabIndex = 7;
+			this.ipConnectionCountButton.Text = "List IP Connection Counts";
+			this.ipConnectionCountButton.Click += new System.EventHandler(this.ipConnectionCountButton_Click);
 			//
 			// chkShowRelated
 			//
@@ -194,7 +194,7 @@ namespace SmarterMailLogAnalyzer
 			this.ClientSize = new System.Drawing.Size(568, 454);
 			this.Controls.Add(this.label3);
 			this.Controls.Add(this.chkShowRelated);
-			this.Controls.Add(this.button1);
+			this.Controls.Add(this.ipConnectionCountButton);
 			this.Controls.Add(this.logFileBrowserButton);
 			this.Controls.Add(this.resultBox);
 			this.Controls.Add(this.logFilePathBox);

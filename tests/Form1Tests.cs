@@ -136,7 +136,7 @@ namespace SmarterMailLogAnalyzer
 		{
 			Assert.Equal(Lines(
 				"10.1.1.1 appeared in 2 lines",
-				"10.2.2.2 appeared in 1 lines"), ClickCount(WriteLog(countLog), "button1"));
+				"10.2.2.2 appeared in 1 lines"), ClickCount(WriteLog(countLog), "ipConnectionCountButton"));
 		}
 		
 		[Fact]
