@@ -27,14 +27,13 @@ namespace SmarterMailLogAnalyzer
 				}
 				
 				//Validate value
-				string newValue = value;
-				if (!File.Exists(newValue))
+				if (!File.Exists(value))
 				{
-					throw new Exception(String.Format("The file '{0}' does not exist", newValue));
+					throw new Exception(String.Format("The file '{0}' does not exist", value));
 				}
 				
 				//Change value
-				filePath = newValue;
+				filePath = value;
 				
 				//Reset StringBuilders (if they have been created)
 				if (ipConnectionCountBuilder != null)
